@@ -29,11 +29,11 @@ namespace MycopunkXpNumbers
         // below a positive cost and never negative.
         public static void AtFractionalLevel(float v, Func<int, int> costOf, out int level, out int xp, out int cost)
         {
-            level = (int)Math.Floor((double)v);
+            level = (int)Math.Floor(v);
             cost = costOf(level + 1);
             // The fraction is scaled to the next level's cost, e.g. v = 3.25 with cost 1,000 gives
             // level 3 and 250 XP.
-            xp = (int)Math.Round((double)((v - level) * cost));
+            xp = (int)Math.Round((v - level) * cost);
             // Rounding can reach the full cost just below the next level; it is capped so a bar
             // never reads e.g. "1,000 / 1,000 XP".
             if (xp >= cost && cost > 0)
