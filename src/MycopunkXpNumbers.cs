@@ -244,17 +244,14 @@ namespace MycopunkXpNumbers
 
                 // The bar runs from the fractional level before the mission to the one after it; the number is read
                 // off the same point along the way.
-                Func<int, int> cost = n => _cost.Invoke(data, n, false);
+                Func<int, int> cost = n => _cost(data, n, false);
                 // Previous level plus the fraction of the next level's cost already earned, e.g.
                 // level 3 with 250 of a 1,000 cost is 3.25.
                 float from = prevLevel + prevXP / cost(prevLevel + 1);
                 float to = level + xp / cost(level + 1);
-                int shownLevel;
-                int shownXP;
-                int shownCost;
                 // The clamped elapsed time is eased, and the bar's start and end levels are
                 // interpolated at that point.
-                XpText.AtFractionalLevel(UnityEngine.Mathf.LerpUnclamped(from, to, XpText.EaseOutQuartic(elapsed)), cost, out shownLevel, out shownXP, out shownCost);
+                XpText.AtFractionalLevel(UnityEngine.Mathf.LerpUnclamped(from, to, XpText.EaseOutQuartic(elapsed)), cost, out int shownLevel, out int shownXP, out int shownCost);
                 label.text = XpText.Progress(shownXP, shownCost, shownLevel, data.MaxLevel);
             }
             catch (Exception ex)
