@@ -5,6 +5,8 @@ using BepInEx.Configuration;
 using BepInEx.Logging;
 using HarmonyLib;
 using MycopunkShared;
+using Pigeon.Movement;
+using TMPro;
 using UnityEngine;
 
 namespace MycopunkXpNumbers
@@ -97,7 +99,7 @@ namespace MycopunkXpNumbers
                 }
 
                 IUpgradable upgradable = __instance.UpgradablePrefab;
-                TMPro.TextMeshProUGUI text = DetailsText(__instance);
+                TextMeshProUGUI text = DetailsText(__instance);
                 string progress = upgradable != null ? Progress(PlayerData.GetGearData(upgradable)) : "";
                 if (text != null && progress.Length > 0)
                 {
@@ -122,9 +124,9 @@ namespace MycopunkXpNumbers
                     return;
                 }
 
-                Pigeon.Movement.Player player = Pigeon.Movement.Player.LocalPlayer;
+                Player player = Player.LocalPlayer;
                 Character character = player != null ? player.Character : null;
-                TMPro.TextMeshProUGUI text = SelectionText(__instance);
+                TextMeshProUGUI text = SelectionText(__instance);
                 // The class screen shows the local player's character, not the window's gear.
                 string progress = character != null ? Progress(PlayerData.GetGearData((IUpgradable)character)) : "";
                 if (text != null && progress.Length > 0)
@@ -149,10 +151,10 @@ namespace MycopunkXpNumbers
         /// Private fields read through compiled accessors, created once when the class is first
         /// used.
         /// </summary>
-        private static readonly AccessTools.FieldRef<GearDetailsWindow, TMPro.TextMeshProUGUI> DetailsText =
-            AccessTools.FieldRefAccess<GearDetailsWindow, TMPro.TextMeshProUGUI>("levelText");
-        private static readonly AccessTools.FieldRef<GearSelectionWindow, TMPro.TextMeshProUGUI> SelectionText =
-            AccessTools.FieldRefAccess<GearSelectionWindow, TMPro.TextMeshProUGUI>("levelText");
+        private static readonly AccessTools.FieldRef<GearDetailsWindow, TextMeshProUGUI> DetailsText =
+            AccessTools.FieldRefAccess<GearDetailsWindow, TextMeshProUGUI>("levelText");
+        private static readonly AccessTools.FieldRef<GearSelectionWindow, TextMeshProUGUI> SelectionText =
+            AccessTools.FieldRefAccess<GearSelectionWindow, TextMeshProUGUI>("levelText");
     }
 
     // The numbers under the mission results' bars, following each bar while the results coroutine fills it.
@@ -212,7 +214,7 @@ namespace MycopunkXpNumbers
                     return;
                 }
 
-                TMPro.TextMeshProUGUI label = Label(ui.transform);
+                TextMeshProUGUI label = Label(ui.transform);
                 if (label == null)
                 {
                     return;
@@ -240,7 +242,7 @@ namespace MycopunkXpNumbers
                 float xp = Convert.ToSingle(_xp.GetValue(__instance));
                 // Clamped so the easing stays within 0 to 1 even if the coroutine's timer runs
                 // past the end.
-                float elapsed = UnityEngine.Mathf.Clamp01(Convert.ToSingle(_time.GetValue(__instance)));
+                float elapsed = Mathf.Clamp01(Convert.ToSingle(_time.GetValue(__instance)));
 
                 // The bar runs from the fractional level before the mission to the one after it; the number is read
                 // off the same point along the way.
@@ -251,7 +253,7 @@ namespace MycopunkXpNumbers
                 float to = level + xp / cost(level + 1);
                 // The clamped elapsed time is eased, and the bar's start and end levels are
                 // interpolated at that point.
-                XpText.AtFractionalLevel(UnityEngine.Mathf.LerpUnclamped(from, to, XpText.EaseOutQuartic(elapsed)), cost, out int shownLevel, out int shownXP, out int shownCost);
+                XpText.AtFractionalLevel(Mathf.LerpUnclamped(from, to, XpText.EaseOutQuartic(elapsed)), cost, out int shownLevel, out int shownXP, out int shownCost);
                 label.text = XpText.Progress(shownXP, shownCost, shownLevel, data.MaxLevel);
             }
             catch (Exception ex)
@@ -263,7 +265,7 @@ namespace MycopunkXpNumbers
         private const string LabelName = "XP numbers";
 
         // A clone of the level text under the bar, scaled by the setting, right-aligned and empty until it gets a number.
-        private static TMPro.TextMeshProUGUI Label(Transform row)
+        private static TextMeshProUGUI Label(Transform row)
         {
             RectTransform bar = row.GetChild(3) as RectTransform;
             if (bar == null)
@@ -275,10 +277,10 @@ namespace MycopunkXpNumbers
             Transform existing = bar.Find(LabelName);
             if (existing != null)
             {
-                return existing.GetComponent<TMPro.TextMeshProUGUI>();
+                return existing.GetComponent<TextMeshProUGUI>();
             }
 
-            TMPro.TextMeshProUGUI level = row.GetChild(4).GetComponent<TMPro.TextMeshProUGUI>();
+            TextMeshProUGUI level = row.GetChild(4).GetComponent<TextMeshProUGUI>();
             if (level == null)
             {
                 return null;
@@ -301,10 +303,10 @@ namespace MycopunkXpNumbers
                 UnityEngine.Object.Destroy(label.transform.GetChild(child).gameObject);
             }
 
-            TMPro.TextMeshProUGUI text = label.GetComponent<TMPro.TextMeshProUGUI>();
+            TextMeshProUGUI text = label.GetComponent<TextMeshProUGUI>();
             text.raycastTarget = false;
-            text.textWrappingMode = TMPro.TextWrappingModes.NoWrap;
-            text.alignment = TMPro.TextAlignmentOptions.TopRight;
+            text.textWrappingMode = TextWrappingModes.NoWrap;
+            text.alignment = TextAlignmentOptions.TopRight;
             // The size is read once, when the label is made, so a changed setting applies only to
             // labels made after that.
             text.fontSize = level.fontSize * Plugin.ResultsFontScale.Value;
@@ -313,12 +315,12 @@ namespace MycopunkXpNumbers
             RectTransform rect = (RectTransform)label.transform;
             // Anchored at the bar's bottom-right corner with a top-right pivot, so the text hangs
             // just below the bar's right end.
-            rect.anchorMin = rect.anchorMax = new UnityEngine.Vector2(1f, 0f);
-            rect.pivot = new UnityEngine.Vector2(1f, 1f);
-            rect.localScale = UnityEngine.Vector3.one;
-            rect.localRotation = UnityEngine.Quaternion.identity;
-            rect.sizeDelta = new UnityEngine.Vector2(400f, text.fontSize * 1.4f);
-            rect.anchoredPosition = new UnityEngine.Vector2(0f, -4f);
+            rect.anchorMin = rect.anchorMax = new Vector2(1f, 0f);
+            rect.pivot = new Vector2(1f, 1f);
+            rect.localScale = Vector3.one;
+            rect.localRotation = Quaternion.identity;
+            rect.sizeDelta = new Vector2(400f, text.fontSize * 1.4f);
+            rect.anchoredPosition = new Vector2(0f, -4f);
             return text;
         }
     }
