@@ -197,7 +197,7 @@ namespace MycopunkXpNumbers
             }
             // An open delegate, so the GearData instance is passed as the first argument on each
             // call.
-            _cost = AccessTools.MethodDelegate<Func<PlayerData.GearData, int, bool, int>>(cost, null, true);
+            _cost = AccessTools.MethodDelegate<Func<PlayerData.GearData, int, bool, int>>(cost);
 
             harmony.Patch(moveNext, postfix: new HarmonyMethod(typeof(XpResults), "MoveNext_Postfix"));
         }
